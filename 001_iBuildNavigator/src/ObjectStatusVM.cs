@@ -1,0 +1,348 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+
+using dorsato.root;
+
+
+namespace iBuildNavigator
+{
+    /// <summary>
+    /// View model over an ObjectStatus that exposes messages filtered by kind plus a busy flag for
+    /// binding.
+    /// </summary>
+    public class ObjectStatusVM : XObjectNotifier
+    {
+
+        #region singlton
+
+        private static ObjectStatusVM _appliationInstance;
+        public static ObjectStatusVM ApplicationInstance
+        {
+            get
+            {
+                // Created lazily on first access; the check is not locked, so two threads reaching
+                // it at once could each create one.
+                if (_appliationInstance == null) _appliationInstance = new ObjectStatusVM(new ObjectStatus());
+
+                return _appliationInstance;
+            }
+        }
+        public static ObjectStatusVM GetApplicationInstance()
+        {
+            return ApplicationInstance;
+        }
+        #endregion
+
+        #region ResetCommand
+        private System.Windows.Input.ICommand _resetCommand;
+
+        public System.Windows.Input.ICommand ResetCommand
+        {
+            get
+            {
+                if (_resetCommand == null)
+                {
+                    _resetCommand = new CommandExecuter(() => 
+                    {
+                        if (_objStatus == null) return;
+                        _objStatus.Reset();
+                        // A null property name tells listeners that every property may have
+                        // changed after the reset.
+                        NotifyPropertyChanged(null);
+                    });
+                }
+                return _resetCommand;
+            }
+        }
+        #endregion
+
+
+        /// <summary>
+        /// Starts with its own status object, so the parameterless constructor never has a null
+        /// status.
+        /// </summary>
+        protected ObjectStatus _objStatus = new ObjectStatus();
+        
+        // included message types
+        protected bool _includeErrors = true;
+        protected bool _includeWarnings = true;
+        protected bool _includeSuccess = true;
+        protected bool _includeUnknown = true;
+
+        // save included message list
+        protected bool _saveIncludeErrors = true;
+        /// <summary>
+        /// Saved filter copies default to all kinds included, so a restore without a prior save
+        /// turns every filter back on.
+        /// </summary>
+        protected bool _saveIncludeWarnings = true;
+        protected bool _saveIncludeSuccess = true;
+        protected bool _saveIncludeUnknown = true;
+
+        public ObjectStatusVM()
+        {
+            
+        }
+        public ObjectStatusVM( ObjectStatus objStatus )
+        {
+            _objStatus = objStatus;
+            SubcribeUnsubscribeToMessageEvents(true);
+        }
+
+        private void SubcribeUnsubscribeToMessageEvents(bool subscribe)
+        {
+            // The subscribe flag is not acted on; only the null checks run.
+            if (_objStatus == null || _objStatus.MessageList == null) return;
+        }
+
+        public ObjectStatus StatusObject
+        {
+            get { return _objStatus; }
+            set
+            {
+                if (value == _objStatus) return;
+                // Unsubscribe from the old status before swapping and subscribe to the new one
+                // after, so events come only from the current object.
+                SubcribeUnsubscribeToMessageEvents(false);
+                _objStatus = value;
+                SubcribeUnsubscribeToMessageEvents(true);
+                NotifyPropertyChanged(() => this.StatusObject );
+            }
+        }
+
+        private void MessageList_CollectionChangedInternal(object sender, List<StatusMessage> list)
+        {
+            NotifyPropertyChanged(() => this.StatusMessages);
+        }
+
+        /// <summary>
+        /// Gets whether all message types are included.
+        /// </summary>
+        private bool IncludeAll
+        {
+            get
+            {
+                if (_includeErrors && _includeSuccess && _includeUnknown && _includeWarnings)
+                    return true;
+   
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Gets the filtered list of status messages.
+        /// </summary>
+        public IList<StatusMessage> StatusMessages
+        {
+            get
+            {
+                if (_objStatus == null) return null;
+
+                var list = _objStatus.MessageList;
+
+                // With every kind included the underlying list is returned as is, keeping its
+                // original order and live updates.
+                if(IncludeAll)
+                {
+                    return list;
+                }
+
+                // A filtered result is a fresh list grouped by kind (errors, warnings, success,
+                // unknown), not in arrival order, and later additions do not appear in it.
+                var masterList = new ObjectStatusMessageList();
+                if (_includeErrors)
+                {
+                    foreach (var item in _objStatus.ErrorMessages)
+                        masterList.Add(item);
+                }
+                if (_includeWarnings)
+                {
+                    foreach (var item in _objStatus.WarningMessages)
+                        masterList.Add(item);
+                }
+                if (_includeSuccess)
+                {
+                    foreach (var item in _objStatus.OkMessages)
+                        masterList.Add(item);
+                }
+                if (_includeUnknown)
+                {
+                    foreach (var item in _objStatus.UnknownMessages)
+                        masterList.Add(item);
+                }
+
+                return masterList;
+            }
+        }
+
+        /// <summary>
+        /// Changes the fields directly, so the Include properties raise no notification; only the
+        /// message list is refreshed.
+        /// </summary>
+        internal void ExcludeAllMessages()
+        {
+            _includeErrors = _includeWarnings = _includeSuccess = _includeUnknown = false;
+            NotifyPropertyChanged(() => this.StatusMessages);
+        }
+
+        /// <summary>
+        /// Save and restore keep one snapshot; a second save overwrites the first.
+        /// </summary>
+        internal void SaveMessageFilter()
+        {
+            _saveIncludeErrors = _includeErrors;
+            _saveIncludeWarnings = _includeWarnings;
+            _saveIncludeSuccess = _includeSuccess;
+            _saveIncludeUnknown = _includeUnknown;
+        }
+        internal void RestoreMessageFilter()
+        {
+            _includeErrors = _saveIncludeErrors;
+            _includeWarnings = _saveIncludeWarnings;
+            _includeSuccess = _saveIncludeSuccess;
+            _includeUnknown = _saveIncludeUnknown;
+
+            // Restore notifies the four flags but not StatusMessages, so a bound message list is
+            // not told to re-read.
+            NotifyPropertyChanged(() => this.IncludeWarnings);
+            NotifyPropertyChanged(() => this.IncludeErrors);
+            NotifyPropertyChanged(() => this.IncludeSuccess);
+            NotifyPropertyChanged(() => this.IncludeUnknown);
+        }
+
+        #region message inlcusion control properties
+
+        public bool IncludeErrors
+        {
+            get { return _includeErrors; }
+            set
+            {
+                if (value == _includeErrors) return;
+                _includeErrors = value;
+                NotifyPropertyChanged(() => this.IncludeErrors);
+                NotifyPropertyChanged(() => this.StatusMessages);
+            }
+        }
+        public bool IncludeSuccess
+        {
+            get { return _includeSuccess; }
+            set
+            {
+                if (value == _includeSuccess) return;
+                _includeSuccess = value;
+                NotifyPropertyChanged(() => this.IncludeSuccess);
+                NotifyPropertyChanged(() => this.StatusMessages);
+            }
+        }
+        public bool IncludeUnknown
+        {
+            get { return _includeUnknown; }
+            set
+            {
+                if (value == _includeUnknown) return;
+                _includeUnknown = value;
+                NotifyPropertyChanged(() => this.IncludeUnknown);
+                NotifyPropertyChanged(() => this.StatusMessages);
+            }
+        }
+        public bool IncludeWarnings
+        {
+            get { return _includeWarnings; }
+            set
+            {
+                if (value == _includeWarnings) return;
+                _includeWarnings = value;
+                NotifyPropertyChanged(() => this.IncludeWarnings);
+                NotifyPropertyChanged(() => this.StatusMessages);
+            }
+        }
+        
+        #endregion
+
+
+        private void RaiseEvents()
+        {
+            NotifyPropertyChanged(() => this.StatusObject);
+            NotifyPropertyChanged(() => this.StatusMessages);
+        }
+        
+        #region status message methods
+
+        public void AddError(String msg)
+        {
+            // With no status object, added messages are silently dropped.
+            if (_objStatus == null) return;
+
+            _objStatus.AddError(msg);
+            
+            RaiseEvents();
+        }
+        public void AddWarning(String msg)
+        {
+            if (_objStatus == null) return;
+
+            _objStatus.AddWarning(msg);
+            
+            RaiseEvents();
+        }
+        public void AddSuccess(String msg)
+        {
+            if (_objStatus == null) return;
+
+            _objStatus.AddSuccess(msg);
+            
+            RaiseEvents();
+        }
+
+
+        public bool IsBusy
+        {
+            get
+            {
+                // Busy is true only for the Busy status; any other status, or no status object,
+                // reads as not busy.
+                return _objStatus == null  ? false : _objStatus.Status == ObjectTaskStatus.Busy;
+            }
+            set
+            {
+                if (_objStatus == null) return;
+
+                var curVal = _objStatus.Status == ObjectTaskStatus.Busy;
+
+                if (value == curVal) return;
+
+                var status = _objStatus.Status;
+                // When busy is cleared, Busy falls back to Ready while any other status is kept;
+                // example: Busy with value false becomes Ready.
+                status = status == ObjectTaskStatus.Busy ? ObjectTaskStatus.Ready : status;
+                
+                _objStatus.Status = value ? ObjectTaskStatus.Busy : status;
+
+                NotifyPropertyChanged(() => this.IsBusy );
+                // The null-name notification already covers all properties; the named ones around
+                // it repeat parts of it.
+                NotifyPropertyChanged(null);
+
+                RaiseStatusChanged();
+            }
+        }
+
+        #endregion
+
+        public void Reset()
+        {
+            // Unlike the reset command, this does not check for a null status object.
+            _objStatus.Reset();
+            NotifyPropertyChanged(() => this.StatusObject);
+            NotifyPropertyChanged(() => this.StatusMessages);
+        }
+
+        public void RaiseStatusChanged()
+        {
+            NotifyPropertyChanged(() => this.IsBusy);
+            NotifyPropertyChanged(() => this.StatusObject);
+            NotifyPropertyChanged(() => this.StatusMessages);
+        }
+    }
+}

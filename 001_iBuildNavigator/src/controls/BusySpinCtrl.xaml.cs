@@ -1,0 +1,37 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+
+namespace iBuildNavigator.controls
+{
+    public partial class BusySpinCtrl : UserControl
+    {
+        public BusySpinCtrl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The spin animation runs only while the control is visible and stops when it is hidden.
+        /// </summary>
+        void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // FindResource throws when the key is missing; the catch keeps that out of the
+            // visibility event.
+            try
+            {
+                Storyboard spinStoryboard = FindResource("StoryboardSpin") as Storyboard;
+                if (spinStoryboard == null) return;
+
+                if (Visibility == Visibility.Visible)
+                    spinStoryboard.Begin();
+                else
+                    spinStoryboard.Stop();
+
+            }
+            catch (Exception) { }
+        }
+    }
+
+}

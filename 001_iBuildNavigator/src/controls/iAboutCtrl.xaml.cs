@@ -1,0 +1,22 @@
+using dorsato.assemblyInfo;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace iBuildNavigator.controls
+{
+    public partial class iAboutCtrl : UserControl
+    {
+        public iAboutCtrl()
+        {
+            InitializeComponent();
+            // The build date is appended in brackets, day first, with a 24-hour clock.
+            textblockVerion.Text =  "version " + ApplicationVersionInfo.LongVersionString + string.Format(" [{0:dd/MM/yyyy HH:mm:ss}]", ApplicationVersionInfo.BuildDateOfAsteriskVersion());
+            text_copyright.Text = ApplicationVersionInfo.GetCopyright();
+        }
+        void taoffisBlog_Click(object sender, RoutedEventArgs e)
+        {
+            // Process.Start with a URL opens it in the default browser.
+            System.Diagnostics.Process.Start("http://blog.example/post/2016/04/07/Xamarin-forms-backyard-exploring-MSBuild-projects");
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace iBuildNavigator.controls
+{
+    /// <summary>
+    /// Logique d'interaction pour iProjectItemDefTreeControl.xaml
+    /// </summary>
+    public partial class iProjectItemDefTreeControl : UserControl
+    {
+
+        /// <summary>
+        /// Hosts the item definition tree; its content comes from the XAML bindings.
+        /// </summary>
+        public iProjectItemDefTreeControl()
+        {
+            InitializeComponent();
+        }
+
+        private void gridValues_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+        }
+    }
+}
