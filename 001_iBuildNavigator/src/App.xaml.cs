@@ -11,7 +11,6 @@ using Microsoft.Build.Execution;
 
 using dorsato.root;
 using dorsato.ToolBox;
-using dorsato.Tools.Math;
 
 namespace iBuildNavigator
 {

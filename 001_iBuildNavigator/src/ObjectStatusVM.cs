@@ -302,22 +302,22 @@ namespace iBuildNavigator
             {
                 // Busy is true only for the Busy status; any other status, or no status object,
                 // reads as not busy.
-                return _objStatus == null  ? false : _objStatus.Status == ObjectTaskStatus.Busy;
+                return _objStatus == null  ? false : _objStatus.Status == ObjectTaskStatus.running;
             }
             set
             {
                 if (_objStatus == null) return;
 
-                var curVal = _objStatus.Status == ObjectTaskStatus.Busy;
+                var curVal = _objStatus.Status == ObjectTaskStatus.running;
 
                 if (value == curVal) return;
 
                 var status = _objStatus.Status;
                 // When busy is cleared, Busy falls back to Ready while any other status is kept;
                 // example: Busy with value false becomes Ready.
-                status = status == ObjectTaskStatus.Busy ? ObjectTaskStatus.Ready : status;
+                status = status == ObjectTaskStatus.running ? ObjectTaskStatus.initialized : status;
                 
-                _objStatus.Status = value ? ObjectTaskStatus.Busy : status;
+                _objStatus.Status = value ? ObjectTaskStatus.running : status;
 
                 NotifyPropertyChanged(() => this.IsBusy );
                 // The null-name notification already covers all properties; the named ones around

@@ -41,7 +41,7 @@ namespace iBuildNavigator
 
             // set status=1 as busy
 
-            _taskStatus = ObjectTaskStatus.Busy;
+            _taskStatus = ObjectTaskStatus.running;
 
         }
 

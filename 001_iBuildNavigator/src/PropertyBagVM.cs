@@ -201,13 +201,13 @@ namespace iBuildNavigator
             _rootItem = null;
 
             if (_container == null) return;
-            PropertyBag rootNode = _container == null ? null : _container.Bag;
+            PropertyBag rootNode = _container == null ? null : _container.PropertyBag;
             if (rootNode == null) return;
 
             // The synthetic root node wraps the whole bag under the container's name, giving the
             // tree a single top node.
             ObjProperty item = new ObjProperty(_container.Name, null);
-            item.Value = _container.Bag;
+            item.Value = _container.PropertyBag;
 
             _rootItem = new PropertyBagItemVM(this, null, item);
             _rootItem.IsExpanded = true;
@@ -236,11 +236,11 @@ namespace iBuildNavigator
         {
             switch (status)
             {
-                case StatusFinal.Fail: _objectStatus.AddError(message); break;
+                case StatusFinal.inError: _objectStatus.AddError(message); break;
 
-                case StatusFinal.Warn: _objectStatus.AddWarning(message); break;
+                case StatusFinal.warning: _objectStatus.AddWarning(message); break;
 
-                case StatusFinal.Ok: _objectStatus.AddSuccess(message); break;
+                case StatusFinal.ok: _objectStatus.AddSuccess(message); break;
 
                 // Unknown status values are ignored and raise no Status notification.
                 default: return;
@@ -251,15 +251,15 @@ namespace iBuildNavigator
 
         private void AddErrorMessage(string message)
         {
-            AddStatusMessage(message, StatusFinal.Fail);
+            AddStatusMessage(message, StatusFinal.inError);
         }
         private void AddWarningMessage(string message)
         {
-            AddStatusMessage(message, StatusFinal.Warn);
+            AddStatusMessage(message, StatusFinal.warning);
         }
         private void AddSuccessMessage(string message)
         {
-            AddStatusMessage(message, StatusFinal.Ok);
+            AddStatusMessage(message, StatusFinal.ok);
         }
 
         #endregion
@@ -285,7 +285,7 @@ namespace iBuildNavigator
             StreamReader reader = null;
             XDocument xDoc = null;
 
-            _objectStatus.StatusObject.Status = ObjectTaskStatus.Running;
+            _objectStatus.StatusObject.Status = ObjectTaskStatus.running;
 
             try
             {
@@ -296,7 +296,7 @@ namespace iBuildNavigator
             catch (Exception e)
             {
                 AddErrorMessage(e.Message);
-                _objectStatus.StatusObject.Status = ObjectTaskStatus.Error;
+                _objectStatus.StatusObject.Status = ObjectTaskStatus.inError;
                 return;
             }
 
@@ -317,7 +317,7 @@ namespace iBuildNavigator
             catch (Exception e)
             {
                 AddErrorMessage(e.Message);
-                _objectStatus.StatusObject.Status = ObjectTaskStatus.Error;
+                _objectStatus.StatusObject.Status = ObjectTaskStatus.inError;
                 return;
             }
             finally
@@ -335,7 +335,7 @@ namespace iBuildNavigator
             // unchanged.
             Container = PropertyBagContainer.ParseXml(xDoc.Root, true);
 
-            _objectStatus.StatusObject.Status = ObjectTaskStatus.Ok;
+            _objectStatus.StatusObject.Status = ObjectTaskStatus.success;
             AddSuccessMessage(string.Concat("File parse ok (", xmlFilePath, ")"));
         }
 

@@ -59,8 +59,8 @@ namespace iBuildNavigator
             ObjProperty.ForceIncludeSystemType(typeof(Microsoft.Build.Construction.ElementLocation));
             // Generic internal MSBuild types cannot be named with typeof, so they are matched by
             // their assembly-qualified name strings.
-            ObjProperty.ForceIncludeSystemType("Microsoft.Build.Collections.PropertyDictionary`1[[Microsoft.Build.Evaluation.ProjectMetadata, Microsoft.Build, Version=14.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a]]");
-            ObjProperty.ForceIncludeSystemType("Microsoft.Build.Collections.RetrievableEntryHashSet`1[[Microsoft.Build.Evaluation.ProjectMetadata, Microsoft.Build, Version=14.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a]]");
+            ObjProperty.ForceIncludeSystemType("Microsoft.Build.Collections.PropertyDictionary`1[[Microsoft.Build.Evaluation.ProjectMetadata, Microsoft.Build, Version=15.1.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a]]");
+            ObjProperty.ForceIncludeSystemType("Microsoft.Build.Collections.RetrievableEntryHashSet`1[[Microsoft.Build.Evaluation.ProjectMetadata, Microsoft.Build, Version=15.1.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a]]");
 
             ObjProperty.ForceIncludeSystemType(typeof(ProjectItemDefinition));
 
@@ -269,7 +269,7 @@ namespace iBuildNavigator
                 } // EO foreach
 
                 _itemsNotImportedBag.Container = new PropertyBagContainer(fileName);
-                _itemsNotImportedBag.Container.Bag = rootNode.Children;
+                _itemsNotImportedBag.Container.PropertyBag = rootNode.Children;
             }   );
         }
         #endregion
@@ -345,7 +345,7 @@ namespace iBuildNavigator
                 rootNode.Children.Add(nodeConditioned);
 
                 _treeDefPropertyBag.Container = new PropertyBagContainer(fileName);
-                _treeDefPropertyBag.Container.Bag = rootNode.Children;
+                _treeDefPropertyBag.Container.PropertyBag = rootNode.Children;
             } );
         }
         #endregion
@@ -386,7 +386,7 @@ namespace iBuildNavigator
                 }
 
                 _treePropertyBag.Container = new PropertyBagContainer(fileName);
-                _treePropertyBag.Container.Bag = rootNode.Children;
+                _treePropertyBag.Container.PropertyBag = rootNode.Children;
             } );
         }
 

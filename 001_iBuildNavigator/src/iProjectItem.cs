@@ -52,7 +52,7 @@ namespace iBuildNavigator
            {
            // Returns the children of the first root node, skipping the root itself; null until an
            // item has been parsed.
-           get     { return _itemPropertyBagContainer != null && _itemPropertyBagContainer.Bag != null ?  _itemPropertyBagContainer.Bag[0].Children : null; }
+           get     { return _itemPropertyBagContainer != null && _itemPropertyBagContainer.PropertyBag != null ?  _itemPropertyBagContainer.PropertyBag[0].Children : null; }
            }
 
     /// <summary>
@@ -68,7 +68,7 @@ namespace iBuildNavigator
         }
       _itemPropertyBagContainer = PropertyBagContainer.ParseObject( _item );
       // The root node takes the evaluated include as its display name.
-      if( _itemPropertyBagContainer.Bag != null ) _itemPropertyBagContainer.Bag.Name = EvaluatedName;
+      if( _itemPropertyBagContainer.PropertyBag != null ) _itemPropertyBagContainer.PropertyBag.Name = EvaluatedName;
       _propertyBagVm.Container = _itemPropertyBagContainer;
       // Both views are raised because the VM and the root's children change together.
       NotifyPropertyChanged( () => ItemPropertyBagVm );

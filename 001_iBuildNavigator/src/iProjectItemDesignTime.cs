@@ -29,7 +29,7 @@ namespace iBuildNavigator
      
       _itemPropertyBagContainer = new PropertyBagContainer( "project item" )
               {
-              Bag = bag,
+              PropertyBag = bag,
               };
       _propertyBagVm.Container = _itemPropertyBagContainer;
       }

@@ -26,7 +26,7 @@ namespace iBuildNavigator
             bag.Add(new dorsato.ToolBox.ObjProperty("sampleProperty1", null, false) { Value = "Sample value1" });
             bag.Add(new dorsato.ToolBox.ObjProperty("sampleProperty2", null, false) { Value = "Sample value2" });
 
-            _itemPropertyBagContainer = new dorsato.ToolBox.PropertyBagContainer("project property") { Bag = bag };
+            _itemPropertyBagContainer = new dorsato.ToolBox.PropertyBagContainer("project property") { PropertyBag = bag };
             // The view model is pointed at the new container so the sample bag is what gets
             // displayed.
             _propertyBagVm.Container = _itemPropertyBagContainer;

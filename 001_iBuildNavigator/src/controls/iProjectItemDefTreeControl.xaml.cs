@@ -20,6 +20,10 @@ namespace iBuildNavigator.controls
 
         private void gridValues_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            // As in iProjectItemTreeControl: a container row drills in, a leaf row selects its parent.
+            var vm = this.DataContext as PropertyBagVM;
+            var v = datagridValues.SelectedItem as PropertyBagItemVM;
+            if (vm != null && v != null) vm.SelectedItem = v.IsContainer ? v : v.ParentItem;
         }
     }
 }

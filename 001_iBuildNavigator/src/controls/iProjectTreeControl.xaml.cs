@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Threading;
 
@@ -19,6 +20,9 @@ namespace iBuildNavigator.controls
             InitializeComponent();
             // The status area binds to the shared status view model, not to the current project.
             statusCtrl.DataContext = App.StatusVm;
+            // Messages are added on worker threads while a project loads.
+            BindingOperations.EnableCollectionSynchronization(App.Status.MessageList, App.Status.MessageList.SyncLock);
+            PreviewGotKeyboardFocus += (s, e) => statusCtrl.CollapseMessages(e.NewFocus);
         }
 
         async void buttonOpenProject_Click(object sender, RoutedEventArgs e)

@@ -24,6 +24,15 @@ namespace dorsato.ToolBox
         static List<string> _forceIncludeSystemTypes = new List<string>();
         static List<string> _forceIncludeSystemAssemblies = new List<string>();
         /// <summary>
+        /// Types on this list are never expanded, whatever the other lists say.
+        /// </summary>
+        static List<string> _excludeSystemTypes = new List<string>();
+        /// <summary>
+        /// A value nested deeper than this below its root (depth = number of parents) is kept as
+        /// it is, not expanded.
+        /// </summary>
+        static int _maxNestLevel = int.MaxValue;
+        /// <summary>
         /// Matched with Contains on the type's full name, so the two namespace prefixes cover every
         /// type in those namespaces.
         /// </summary>
@@ -113,20 +122,71 @@ namespace dorsato.ToolBox
             return ForceIncludeSystemType(type.FullName);
         }
         /// <summary>
+        /// add an explicit type that must never be transformed to a composite object
+        /// </summary>
+        public static bool ExcludeSystemType(string typeFullName)
+        {
+            if (string.IsNullOrWhiteSpace(typeFullName))
+                return false;
+            if (_excludeSystemTypes.Find(i => i == typeFullName) != null)
+                return false;
+            _excludeSystemTypes.Add(typeFullName);
+            return true;
+        }
+        public static int MaxNestLevel
+        {
+            get { return _maxNestLevel; }
+            set { _maxNestLevel = value; }
+        }
+        /// <summary>
+        /// .NET has no global assembly cache: an assembly not loaded from the program's own folder
+        /// (the shared framework, an MSBuild found elsewhere) counts as the cache did.
+        /// </summary>
+        private static bool IsGlobalAssembly(Assembly assembly)
+        {
+            if (assembly.GlobalAssemblyCache)
+                return true;
+            string location = assembly.IsDynamic ? "" : assembly.Location;
+            return !location.StartsWith(AppContext.BaseDirectory, StringComparison.OrdinalIgnoreCase);
+        }
+        private static bool IsForcedType(Type t)
+        {
+            // A forced type also covers the types derived from it.
+            for (; t != null; t = t.BaseType)
+            {
+                string name = t.FullName;
+                if (_forceIncludeSystemTypes.Find(i => i == name) != null)
+                    return true;
+            }
+            return false;
+        }
+        private int Depth
+        {
+            get
+            {
+                int depth = 0;
+                for (ObjProperty p = _parent; p != null; p = p._parent)
+                    depth++;
+                return depth;
+            }
+        }
+        /// <summary>
         /// check if it is known system types or assemblies
         /// </summary>
         private bool IsSystemType(object value)
         {
-            // The forced lists are checked first, so they override the value-type and global
-            // assembly cache rules below. A null value counts as a system type, so it is never
-            // expanded.
+            // The excluded list comes first, then the forced lists, so they override the
+            // value-type and global assembly cache rules below. A null value counts as a system
+            // type, so it is never expanded.
             Type t = value == null ? null :  value.GetType();
-            if (t != null && _forceIncludeSystemTypes.Find(i => i == t.FullName) !=null)
+            if (t != null && _excludeSystemTypes.Find(i => i == t.FullName) != null)
+                return true;
+            if (IsForcedType(t))
                 return false;
             if (t != null && _forceIncludeSystemAssemblies.Find(i => i == t.Assembly.FullName) != null)
                 return false;
             //any value type or any type from a global assembly cache assembly will be considered as a system type
-            if (value == null || t == null || t.IsValueType || t.Assembly.GlobalAssemblyCache)
+            if (value == null || t == null || t.IsValueType || IsGlobalAssembly(t.Assembly))
                 return true;
             //for others use the full name
             foreach (string item in _knownTypes)
@@ -142,7 +202,7 @@ namespace dorsato.ToolBox
         {
             InitInstance();
         }
-        public ObjProperty(string name, ObjProperty parent, bool isXmlAttribute)
+        public ObjProperty(string name, ObjProperty parent = null, bool isXmlAttribute = false)
         {
             InitInstance();
             _name = name;
@@ -158,16 +218,16 @@ namespace dorsato.ToolBox
         ///if isTransformableToCompositeObject==true and value is Array then it will be transformed to a PropertyBag of properties for each item of the array
         ///if value itself is a IEnumerable then it will be transformed to a PropertyBag of properties for each item
         ///</summary>
-        public ObjProperty(string str_name, object value, bool transformObject, ObjProperty parent, bool isXmlAttribute, bool isReadonly = false)
+        public ObjProperty(string str_name, object value, bool transformObject, ObjProperty parent, bool isXmlAttribute = false, bool isReadonly = false)
         {
             InitInstance();
             _name = str_name;
             _parent = parent;
             _isXmlAttribute = isXmlAttribute;
             _isReadOnly = isReadonly;
-            // A value is expanded only when transformObject is true and it is not a system type;
-            // otherwise it is stored unchanged.
-            bool buildAsComposite = transformObject ? !IsSystemType(value) : false;
+            // A value is expanded only when transformObject is true, it is not a system type and
+            // it is not nested deeper than MaxNestLevel; otherwise it is stored unchanged.
+            bool buildAsComposite = transformObject && Depth <= _maxNestLevel ? !IsSystemType(value) : false;
             ExtractObjectValue(value, buildAsComposite);
         }
         private void ExtractObjectValue(object value, bool buildCompositeObject)

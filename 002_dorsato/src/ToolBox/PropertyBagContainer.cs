@@ -146,7 +146,7 @@ namespace dorsato.ToolBox
 			_bag.Clear();
 		}
 
-		public static PropertyBagContainer ParseObject(object obj, ObjProperty parent)
+		public static PropertyBagContainer ParseObject(object obj, ObjProperty parent = null)
 		{
 			PropertyBagContainer result = new PropertyBagContainer();
 			if (obj == null)
@@ -244,7 +244,7 @@ namespace dorsato.ToolBox
 		/// <param name="xnode">The node element to be parsed</param>
 		/// <param name="parseSiblings">If true, parses also the siblings of the input element. This usually happens when the input node is the root element.
 		///                             On siblings parseSibling parameter must be set to false.</param>
-		public static PropertyBagContainer ParseXml(XElement xnode, bool parseSiblings, ObjProperty parent)
+		public static PropertyBagContainer ParseXml(XElement xnode, bool parseSiblings, ObjProperty parent = null)
 		{
 			if (xnode == null)
 				return null;

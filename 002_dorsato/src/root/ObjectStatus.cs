@@ -169,6 +169,10 @@ namespace dorsato.root
         public ObjectStatusMessageList()
         {
         }
+        /// <summary>
+        /// The lock that Add and Clear take, for a view that reads the list from another thread.
+        /// </summary>
+        public object SyncLock { get { return _lockObect; } }
         public IList<StatusMessage> GetMessagesInStatus(StatusFinal status)
         {
             return this.Where(m => m.Status == status).ToList();
