@@ -31,7 +31,7 @@ namespace iBuildNavigator.Tests
 
         /// <summary>
         /// A project with a property group (Greeting set twice), a conditioned property, an item
-        /// group with metadata, an item definition and an import of a .props file that adds an item.
+        /// group with metadata, an item definition and an import of a .props file that adds two items.
         /// </summary>
         public static string WriteSampleProject(string dir)
         {
@@ -39,6 +39,7 @@ namespace iBuildNavigator.Tests
 @"<Project>
   <ItemGroup>
     <Compile Include=""Imported.cs"" />
+    <Content Include=""logo.png"" />
   </ItemGroup>
 </Project>");
             string path = Path.Combine(dir, "sample.csproj");

@@ -121,7 +121,9 @@ namespace iBuildNavigator
             if (MainWindow != null && string.IsNullOrEmpty(_mainWindowTitlebase))
                 _mainWindowTitlebase = MainWindow.Title;
 
-            this.MainWindowTitle = _mainWindowTitlebase + " - " + _project.ProjectFileName;
+            // With no project loaded the title is the base alone.
+            string fileName = _project.ProjectFileName;
+            this.MainWindowTitle = string.IsNullOrEmpty(fileName) ? _mainWindowTitlebase : _mainWindowTitlebase + " - " + fileName;
         }
 
         internal static string StatusErrorMessages

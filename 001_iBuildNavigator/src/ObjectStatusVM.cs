@@ -92,8 +92,10 @@ namespace iBuildNavigator
 
         private void SubcribeUnsubscribeToMessageEvents(bool subscribe)
         {
-            // The subscribe flag is not acted on; only the null checks run.
             if (_objStatus == null || _objStatus.MessageList == null) return;
+
+            if (subscribe) _objStatus.MessageList.CollectionChangedInternal += MessageList_CollectionChangedInternal;
+            else _objStatus.MessageList.CollectionChangedInternal -= MessageList_CollectionChangedInternal;
         }
 
         public ObjectStatus StatusObject

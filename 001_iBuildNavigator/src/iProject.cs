@@ -260,7 +260,7 @@ namespace iBuildNavigator
                 {
                     PropertyBag notImportedItems = itemType.ItemsNotImportedBag;
                     // Item types with no non-imported items get no node.
-                    if (notImportedItems == null) continue;
+                    if (notImportedItems == null || notImportedItems.Count <= 0) continue;
 
                     node = new ObjProperty(itemType.Name, rootNode);
                     node.Children = notImportedItems;
@@ -268,8 +268,9 @@ namespace iBuildNavigator
                     rootNode.Children.Add(node);
                 } // EO foreach
 
-                _itemsNotImportedBag.Container = new PropertyBagContainer(fileName);
-                _itemsNotImportedBag.Container.PropertyBag = rootNode.Children;
+                // The container gets its bag before the view model takes it, since the view
+                // model builds its tree when the container is set.
+                _itemsNotImportedBag.Container = new PropertyBagContainer(fileName) { PropertyBag = rootNode.Children };
             }   );
         }
         #endregion
@@ -344,8 +345,9 @@ namespace iBuildNavigator
 
                 rootNode.Children.Add(nodeConditioned);
 
-                _treeDefPropertyBag.Container = new PropertyBagContainer(fileName);
-                _treeDefPropertyBag.Container.PropertyBag = rootNode.Children;
+                // The container gets its bag before the view model takes it, since the view
+                // model builds its tree when the container is set.
+                _treeDefPropertyBag.Container = new PropertyBagContainer(fileName) { PropertyBag = rootNode.Children };
             } );
         }
         #endregion
@@ -385,8 +387,9 @@ namespace iBuildNavigator
                     }
                 }
 
-                _treePropertyBag.Container = new PropertyBagContainer(fileName);
-                _treePropertyBag.Container.PropertyBag = rootNode.Children;
+                // The container gets its bag before the view model takes it, since the view
+                // model builds its tree when the container is set.
+                _treePropertyBag.Container = new PropertyBagContainer(fileName) { PropertyBag = rootNode.Children };
             } );
         }
 

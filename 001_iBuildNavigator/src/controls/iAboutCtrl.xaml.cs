@@ -15,8 +15,8 @@ namespace iBuildNavigator.controls
         }
         void taoffisBlog_Click(object sender, RoutedEventArgs e)
         {
-            // Process.Start with a URL opens it in the default browser.
-            System.Diagnostics.Process.Start("http://blog.example/post/2016/04/07/Xamarin-forms-backyard-exploring-MSBuild-projects");
+            // With shell execute, a URL opens in the default browser.
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://blog.example/post/2016/04/07/Xamarin-forms-backyard-exploring-MSBuild-projects") { UseShellExecute = true });
         }
     }
 }

@@ -15,7 +15,7 @@ namespace iBuildNavigator.controls
         /// </summary>
         void taoffisBlog_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.software.example/blog/post/2016/04/07/Xamarin-forms-backyard-exploring-MSBuild-projects");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.software.example/blog/post/2016/04/07/Xamarin-forms-backyard-exploring-MSBuild-projects") { UseShellExecute = true });
         }
         /// <summary>
         /// Closes this modal window; ShowDialog in the caller then returns.

@@ -30,7 +30,7 @@ namespace iBuildNavigator.controls
             var dlg = new OpenFileDialog();
             dlg.Filter = "project file (c#, vb, meta...)|*.csproj;*.vbproj;*.metaproj|all files|*.*";
             dlg.FilterIndex = 0;
-            var curFile = App.CurrentProject.ProjectFileName;
+            var curFile = App.CurrentProject.MsBuildProject == null ? null : App.CurrentProject.MsBuildProject.FullPath;
             // The dialog starts in the loaded project's folder; with no project it keeps the
             // system default.
             var curDir = string.IsNullOrEmpty(curFile) ? null : System.IO.Path.GetDirectoryName(curFile);

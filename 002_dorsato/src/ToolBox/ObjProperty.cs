@@ -296,6 +296,7 @@ namespace dorsato.ToolBox
             _choice_list = other._choice_list;
             _isXmlAttribute = other._isXmlAttribute;
             _isReadOnly = other._isReadOnly;
+            _valueTypeName = other._valueTypeName;
             PropertyBag pb = other._value as PropertyBag;
             if (pb != null)
             {
@@ -315,6 +316,7 @@ namespace dorsato.ToolBox
         protected ObjProperty _parent = null;
         protected bool _isXmlAttribute = false;
         protected bool _isReadOnly = false;
+        protected string _valueTypeName = null;
 
 
         public string AssignOperator
@@ -433,6 +435,8 @@ namespace dorsato.ToolBox
         {
             get
             {
+                if (!string.IsNullOrEmpty(_valueTypeName))
+                    return _valueTypeName;
                 Type t = this.ValueType;
                 if (t == null)
                     return "";
@@ -451,9 +455,15 @@ namespace dorsato.ToolBox
                 }
 
             }
-            // Assignments are discarded. The name always comes from the runtime type of the
-            // current value, and is empty when that value is null.
-            set { }
+            // A set name is kept; without one the name comes from the runtime type of the current
+            // value, and is empty when that value is null.
+            set
+            {
+                if (value == _valueTypeName)
+                    return;
+                _valueTypeName = value;
+                NotifyPropertyChanged(() => ValueTypeName);
+            }
         }
         public virtual TypeCode ValueTypeCode
         {

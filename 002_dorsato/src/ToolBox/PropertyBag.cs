@@ -6,6 +6,8 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
+using System.Security;
+using System.Xml;
 using System.Xml.Linq;
 using dorsato.root;
 
@@ -52,17 +54,16 @@ namespace dorsato.ToolBox
 
 		/// <summary>
 		/// Copies other's name into Description and adds the same ObjProperty instances, so both
-		/// bags share them.
+		/// bags share them; with copyChildren set, each item is added once as a deep copy instead.
 		/// </summary>
 		protected void Copy(PropertyBag other, bool copyChildren = false)
 		{
 			if (other == null || other == this) return;
 			this.Description = other._name;
-			AddRange(other);
-			// With copyChildren set, every item is added a second time as a new ObjProperty built
-			// from the original.
-			if (copyChildren && this.Count > 0)
+			if (copyChildren)
 				CopyChildren(other);
+			else
+				AddRange(other);
 		}
 
 		private void CopyChildren(PropertyBag other)
@@ -135,15 +136,14 @@ namespace dorsato.ToolBox
 		}
 
 		/// <summary>
-		/// Matches by reference equality on the boxed value, so equal value types stored separately
-		/// never match.
+		/// Matches by value equality, so a value type matches an equal value stored separately.
 		/// </summary>
 		public ObjProperty ItemByValue(object obj_val)
 		{
 			if (obj_val == null)
 				return null;
 			else
-				return this.FirstOrDefault(i => i.Value == obj_val);
+				return this.FirstOrDefault(i => object.Equals(i.Value, obj_val));
 		}
 
 		public void Add(string str_name, object obj_value, bool transformObject, ObjProperty parent, bool isXmlAttribute)
@@ -337,8 +337,9 @@ namespace dorsato.ToolBox
 
 		#region xml
 		/// <summary>
-		/// Builds XML text by string concatenation; values are not escaped, and the _docAttributes_
-		/// entry is skipped because the container writes it on the root tag.
+		/// Builds XML text by string concatenation; values are escaped, names that are not XML names
+		/// are encoded, and the _docAttributes_ entry is skipped because the container writes it on
+		/// the root tag.
 		/// </summary>
 		public string ToXmlstring()
 		{
@@ -349,12 +350,13 @@ namespace dorsato.ToolBox
 				if (item.Name == _xmlDocAttributes)
 					continue;
 				List<ObjProperty> xmlAttributes = item.XmlAttributes;
-				s += "<" + item.Name;
+				string name = XmlConvert.EncodeName(item.Name);
+				s += "<" + name;
 				if (xmlAttributes != null)
 				{
 					foreach (ObjProperty attr in xmlAttributes)
 					{
-						s += " " + attr.Name + "=\"" + attr.ValueAsString + "\"";
+						s += " " + XmlConvert.EncodeName(attr.Name) + "=\"" + SecurityElement.Escape(attr.ValueAsString) + "\"";
 					}
 					// When the attribute count is at least the child count the element is closed
 					// empty, so its value and children are not written.
@@ -370,12 +372,12 @@ namespace dorsato.ToolBox
 					if (string.IsNullOrEmpty(valStr))
 						s += "/>";
 					else
-						s += ">" + valStr + "</" + item.Name + ">";
+						s += ">" + SecurityElement.Escape(valStr) + "</" + name + ">";
 				}
 				else
 				{
 					s += ">" + item.Children.ToXmlstring();
-					s += "</" + item.Name + ">";
+					s += "</" + name + ">";
 				}
 			}
 			return s;

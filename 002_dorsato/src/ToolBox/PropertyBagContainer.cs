@@ -265,7 +265,7 @@ namespace dorsato.ToolBox
 			{
 				// Root attributes go in one nested _docAttributes_ bag so ToXmlElement can put
 				// them back on the root tag; other elements get their attributes inline plus a
-				// "Value" entry for any text.
+				// "Value" entry for the text of a leaf (an element with children has its text in them).
 				if (xnode == xnode.Document.Root)
 					result.PropertyBag.Add(PropertyBag._xmlDocAttributes, attributesContainer.PropertyBag, false, nodeProperty, true);
 				else
@@ -274,7 +274,7 @@ namespace dorsato.ToolBox
 					{
 						result.PropertyBag.Add(item);
 					}
-					if (!string.IsNullOrEmpty(xnode.Value))
+					if (!xnode.HasElements && !string.IsNullOrEmpty(xnode.Value))
 						result.PropertyBag.Add(new ObjProperty("Value", xnode.Value, false, nodeProperty, false, false));
 				}
 			}
@@ -340,8 +340,8 @@ namespace dorsato.ToolBox
 		}
 
 		/// <summary>
-		/// Rebuilds XML as text and parses it back; any markup error in names or unescaped values
-		/// makes the result null.
+		/// Rebuilds XML as text, with escaped values and encoded names, and parses it back; any
+		/// markup error makes the result null.
 		/// </summary>
 		public XElement ToXmlElement()
 		{
@@ -356,13 +356,14 @@ namespace dorsato.ToolBox
 
 			string xml = "";
 
-			item = "<" + this.Name;
+			string name = XmlConvert.EncodeName(this.Name);
+			item = "<" + name;
 			xml += item;
 			writer.Write(item);
 
 			if (attrs != null && attrs.Children != null) {
 				foreach (var prop in attrs.Children) {
-					item = " " + prop.Name + "=\"" + prop.ValueAsString + "\"";
+					item = " " + XmlConvert.EncodeName(prop.Name) + "=\"" + System.Security.SecurityElement.Escape(prop.ValueAsString) + "\"";
 					xml += item;
 					writer.Write(item);
 				}
@@ -373,7 +374,7 @@ namespace dorsato.ToolBox
 			writer.Write(item);
 
 			s = _bag.ToXmlstring();
-			s = s + "</" + this.Name + ">";
+			s = s + "</" + name + ">";
 			writer.Write(s);
 			writer.Flush();
 			ms.Flush();

@@ -161,11 +161,16 @@ namespace dorsato.root
 
     /// <summary>
     /// Add and Clear hide the base members rather than override them. Calls made through a
-    /// Collection or IList reference therefore skip the null check and the lock.
+    /// Collection or IList reference therefore skip the null check, the lock and
+    /// CollectionChangedInternal.
     /// </summary>
     public class ObjectStatusMessageList : System.Collections.ObjectModel.ObservableCollection<StatusMessage>
     {
         object _lockObect = new object();
+        /// <summary>
+        /// Raised after Add and Clear with the messages added or cleared.
+        /// </summary>
+        public event EventHandler<List<StatusMessage>> CollectionChangedInternal;
         public ObjectStatusMessageList()
         {
         }
@@ -186,13 +191,17 @@ namespace dorsato.root
             {//to be thread safe
                 base.Add(msg);
             }
+            CollectionChangedInternal?.Invoke(this, new List<StatusMessage> { msg });
         }
         public new void Clear()
         {
+            List<StatusMessage> cleared;
             lock (_lockObect)
             {//to be thread safe
+                cleared = this.ToList();
                 base.Clear();
             }
+            CollectionChangedInternal?.Invoke(this, cleared);
         }
 }
 
