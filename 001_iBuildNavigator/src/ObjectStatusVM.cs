@@ -302,7 +302,7 @@ namespace iBuildNavigator
         {
             get
             {
-                // Busy is true only for the Busy status; any other status, or no status object,
+                // Busy is true only for the running status; any other status, or no status object,
                 // reads as not busy.
                 return _objStatus == null  ? false : _objStatus.Status == ObjectTaskStatus.running;
             }
@@ -315,8 +315,8 @@ namespace iBuildNavigator
                 if (value == curVal) return;
 
                 var status = _objStatus.Status;
-                // When busy is cleared, Busy falls back to Ready while any other status is kept;
-                // example: Busy with value false becomes Ready.
+                // When busy is cleared, running falls back to initialized while any other status is
+                // kept; example: running with value false becomes initialized.
                 status = status == ObjectTaskStatus.running ? ObjectTaskStatus.initialized : status;
                 
                 _objStatus.Status = value ? ObjectTaskStatus.running : status;
