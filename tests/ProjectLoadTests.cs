@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using dorsato.root;
@@ -134,6 +135,31 @@ namespace iBuildNavigator.Tests
             var exported = _project.ProjectTreePropertyBagVm.Container.ToXmlElement();
             Assert.NotNull(exported);
             Assert.Equal("sample.csproj", exported.Name.LocalName);
+        }
+
+        [Fact]
+        public void ProjectsSwitchedInQuickSuccessionThenClearedLeaveEmptyTreesAndTheListsAlreadyRead()
+        {
+            // The rebuilds are async void: as on the window's thread, their exceptions reach the
+            // context they started on.
+            var context = new ExceptionRecordingContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            var project = new iProject();
+            var loaded = Enumerable.Range(0, 10).Select(i => iProject.GetMSBuildProject(
+                TestProjectFiles.WriteSampleProject(TestProjectFiles.NewFolder()), iProject.DefaultProjectCollection, null).Result).ToList();
+            foreach (var msbProject in loaded) project.MsBuildProject = msbProject;
+            TestProjectFiles.WaitFor(() => project.ItemsNotImportedFlatList.Count == 2
+                && project.ProjectTreeItemDefinitionPropertyBagVm.Root != null
+                && project.ProjectTreeItemDefinitionPropertyBagVm.Root.Children.Count == 2);
+            var read = project.ItemsNotImportedFlatList;
+
+            project.MsBuildProject = null;
+
+            TestProjectFiles.WaitFor(() => project.ItemsNotImportedFlatList.Count == 0
+                && project.ProjectTreeItemDefinitionPropertyBagVm.Root.Children.Count == 1);
+            Assert.Null(context.Error);
+            Assert.Empty(project.ItemTypeList);
+            Assert.Equal(new[] { "Program.cs", "readme.txt" }, read.Select(i => i.EvaluatedName).OrderBy(n => n));
         }
 
         [Fact]

@@ -88,4 +88,21 @@ namespace iBuildNavigator.Tests
             return node == null ? null : node.ValueAsString;
         }
     }
+
+    /// <summary>
+    /// Runs posted work on the pool and keeps the first exception it throws.
+    /// </summary>
+    class ExceptionRecordingContext : SynchronizationContext
+    {
+        public Exception Error;
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                try { d(state); }
+                catch (Exception ex) { Interlocked.CompareExchange(ref Error, ex, null); }
+            });
+        }
+    }
 }

@@ -61,6 +61,14 @@ namespace iBuildNavigator.Tests
             vm.IncludeSuccess = false;
             Assert.Equal(new[] { "w" }, vm.StatusMessages.Select(m => m.Message));
 
+            vm.SaveMessageFilter();
+            vm.ExcludeAllMessages();
+            Assert.Empty(vm.StatusMessages);
+            changed.Clear();
+            vm.RestoreMessageFilter();
+            Assert.Contains("StatusMessages", changed);
+            Assert.Equal(new[] { "w" }, vm.StatusMessages.Select(m => m.Message));
+
             vm.IsBusy = true;
             Assert.Equal(ObjectTaskStatus.running, status.Status);
             vm.IsBusy = false;

@@ -179,12 +179,16 @@ namespace iBuildNavigator
         }
 
         /// <summary>
-        /// Changes the fields directly, so the Include properties raise no notification; only the
-        /// message list is refreshed.
+        /// Changes the fields directly, then announces the four Include properties and the message
+        /// list.
         /// </summary>
         internal void ExcludeAllMessages()
         {
             _includeErrors = _includeWarnings = _includeSuccess = _includeUnknown = false;
+            NotifyPropertyChanged(() => this.IncludeWarnings);
+            NotifyPropertyChanged(() => this.IncludeErrors);
+            NotifyPropertyChanged(() => this.IncludeSuccess);
+            NotifyPropertyChanged(() => this.IncludeUnknown);
             NotifyPropertyChanged(() => this.StatusMessages);
         }
 
@@ -205,12 +209,12 @@ namespace iBuildNavigator
             _includeSuccess = _saveIncludeSuccess;
             _includeUnknown = _saveIncludeUnknown;
 
-            // Restore notifies the four flags but not StatusMessages, so a bound message list is
-            // not told to re-read.
+            // Restore notifies the four flags and StatusMessages, so a bound message list re-reads.
             NotifyPropertyChanged(() => this.IncludeWarnings);
             NotifyPropertyChanged(() => this.IncludeErrors);
             NotifyPropertyChanged(() => this.IncludeSuccess);
             NotifyPropertyChanged(() => this.IncludeUnknown);
+            NotifyPropertyChanged(() => this.StatusMessages);
         }
 
         #region message inlcusion control properties

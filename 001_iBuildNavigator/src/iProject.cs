@@ -237,9 +237,12 @@ namespace iBuildNavigator
 
             // The scanned folder is wrapped under a new parent so the tree control has a one-item
             // child list to bind.
-            _projectRootFolder = new iFolder();
-            _projectRootFolder.Children = new iFileElementList(null);
-            _projectRootFolder.Children.Add(root);
+            if (root != null)
+            {
+                _projectRootFolder = new iFolder();
+                _projectRootFolder.Children = new iFileElementList(null);
+                _projectRootFolder.Children.Add(root);
+            }
 
             this.NotifyPropertyChanged<iFolder>(() => iProjectRootFolder);
         }
@@ -256,6 +259,8 @@ namespace iBuildNavigator
                 rootNode.Children = new PropertyBag(fileName);
                 ObjProperty node;
 
+                // The type list is read under its lock, since a new project rebuilds it meanwhile.
+                lock (ItemTypeList.SyncLock)
                 foreach (iProjectItemType itemType in ItemTypeList)
                 {
                     PropertyBag notImportedItems = itemType.ItemsNotImportedBag;
@@ -289,24 +294,31 @@ namespace iBuildNavigator
         {
             await Task.Run(() =>
             {
-                // The list is cleared in place so existing bindings keep the same list object.
-                if (_itemsNotImported == null) _itemsNotImported = new List<iProjectItem>();
-                else _itemsNotImported.Clear();
+                // A new list is filled and then swapped in, so a reader of the old list never sees
+                // it change and two refills never share one list.
+                List<iProjectItem> itemsNotImported = new List<iProjectItem>();
 
+                lock (ItemTypeList.SyncLock)
                 foreach (iProjectItemType itemType in ItemTypeList)
                 {
                     List<iProjectItem> items = itemType.ItemsNotImported;
                     if (items == null || items.Count <= 0) continue;
 
-                    _itemsNotImported.AddRange(items);
+                    itemsNotImported.AddRange(items);
                 } // EO foreach
+
+                _itemsNotImported = itemsNotImported;
             }  );
+
+            NotifyPropertyChanged<List<iProjectItem>>(() => ItemsNotImportedFlatList);
         }
         #endregion
         #region ItemDefinitionTreeView
         protected async void ReBuildItemDefinitionTree()
         {
             String fileName = ProjectFileName;
+            // The project is read once here as well; it is null when the view is cleared.
+            Project project = _project;
             ObjProperty rootNode = new ObjProperty(fileName, null);
             // Conditioned properties are gathered under one fixed node, which is added after all
             // item definitions.
@@ -318,6 +330,7 @@ namespace iBuildNavigator
                 rootNode.Children = new PropertyBag(fileName);
 
                 ObjProperty node;
+                lock (ItemDefinitionList.SyncLock)
                 foreach (iProjectItemDef itemDef in ItemDefinitionList)
                 {
                     node = new ObjProperty(itemDef.Key, rootNode);
@@ -326,10 +339,10 @@ namespace iBuildNavigator
                     rootNode.Children.Add(node);
                 }
 
-                if (_project.ConditionedProperties != null)
+                if (project != null && project.ConditionedProperties != null)
                 {
                     // Sorted by key so the order shown does not depend on dictionary order.
-                    foreach (KeyValuePair<String, List<String>> kvConditionedProperty in _project.ConditionedProperties.OrderBy(i => i.Key))
+                    foreach (KeyValuePair<String, List<String>> kvConditionedProperty in project.ConditionedProperties.OrderBy(i => i.Key))
                     {
                         node = new ObjProperty(kvConditionedProperty.Key, nodeConditioned);
                         node.Children = new PropertyBag("Values");
@@ -365,6 +378,7 @@ namespace iBuildNavigator
                 ObjProperty node;
                 ObjProperty subNode;
 
+                lock (ItemTypeList.SyncLock)
                 foreach (iProjectItemType itemType in ItemTypeList)
                 {
                     node = new ObjProperty(itemType.Name, rootNode);

@@ -33,6 +33,8 @@ namespace iBuildNavigator
            set { if( value == _item ) return;   _item = value;
                  BuildItemPropertyBag();
                  NotifyPropertyChanged( ()=> Item );
+                 NotifyPropertyChanged( ()=> EvaluatedName );
+                 NotifyPropertyChanged( ()=> UnEvaluatedName );
                }
            }
     public string                                                   EvaluatedName
@@ -57,13 +59,16 @@ namespace iBuildNavigator
 
     /// <summary>
     /// Clears the old container before the null check, so setting Item to null leaves an empty tree
-    /// rather than stale details.
+    /// and a null ItemPropertyBag rather than stale details.
     /// </summary>
     private  void           BuildItemPropertyBag( )
       {
       if( _propertyBagVm.Container != null ) _propertyBagVm.Container.Clear(); 
       if( _item == null )
         {
+        _itemPropertyBagContainer = null;
+        _propertyBagVm.Container = null;
+        NotifyPropertyChanged( () => ItemPropertyBag );
         return;
         }
       _itemPropertyBagContainer = PropertyBagContainer.ParseObject( _item );

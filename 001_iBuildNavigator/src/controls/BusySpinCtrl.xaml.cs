@@ -13,7 +13,8 @@ namespace iBuildNavigator.controls
         }
 
         /// <summary>
-        /// The spin animation runs only while the control is visible and stops when it is hidden.
+        /// The spin animation runs only while the control is shown and stops when it, or a parent,
+        /// is hidden.
         /// </summary>
         void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -24,7 +25,7 @@ namespace iBuildNavigator.controls
                 Storyboard spinStoryboard = FindResource("StoryboardSpin") as Storyboard;
                 if (spinStoryboard == null) return;
 
-                if (Visibility == Visibility.Visible)
+                if (IsVisible)
                     spinStoryboard.Begin();
                 else
                     spinStoryboard.Stop();

@@ -13,6 +13,10 @@ namespace dorsato.root
     public class XObjectListNotifier<T> : ObservableCollection<T>
     {
         protected object _syncLock = new object();
+        /// <summary>
+        /// The lock of the rebuilds, for a reader on another thread.
+        /// </summary>
+        public object SyncLock { get { return _syncLock; } }
 
         protected void NotifyPropertyChanged<TProperty>(Expression<Func<TProperty>> property)
         {
