@@ -89,6 +89,11 @@ namespace iBuildNavigator.Tests
             Assert.Equal("1", element.Element(XName.Get("item", "urn:x")).Value);
 
             Assert.Empty(PropertyBagContainer.ParseXml(new MemoryStream(Encoding.UTF8.GetBytes("<list>")), true, null).PropertyBag);
+
+            // An element outside any document is the root of its own tree.
+            var standalone = PropertyBagContainer.ParseXml(XElement.Parse("<a k=\"1\"><b c=\"2\">t</b></a>"), true);
+            Assert.Equal("1", standalone.PropertyBag[PropertyBag._xmlDocAttributes].Children["k"].ValueAsString);
+            Assert.Equal("2", standalone.PropertyBag["b"].Children["c"].ValueAsString);
         }
 
         [Fact]
@@ -100,7 +105,7 @@ namespace iBuildNavigator.Tests
             {
                 Id = "o1", Quantity = 3, Link = new Uri("http://localhost/o1"),
                 Customer = new Customer { Name = "Ann" },
-                Lines = new LineList { new Line { Product = "p1" }, new Line { Product = "p2" } },
+                Lines = new LineList { new Line { Product = "p1" }, null, new Line { Product = "p2" } },
             };
 
             var bag = PropertyBagContainer.ParseObject(order).PropertyBag["Order"].Children;
@@ -124,6 +129,12 @@ namespace iBuildNavigator.Tests
             for (; node.Children != null; node = node.Children["Next"]) expandedLevels++;
             Assert.Equal(7, expandedLevels); // 0 to 6 parents
             Assert.IsType<Chain>(node.Value);
+
+            // A member pointing back to an object that is being expanded is kept as it is.
+            var looped = new Chain();
+            looped.Next = new Chain { Next = looped };
+            var back = PropertyBagContainer.ParseObject(looped).PropertyBag["Chain"].Children["Next"].Children["Next"];
+            Assert.Same(looped, back.Value);
 
             Assert.True(ObjProperty.ForceIncludeSystemType(typeof(Uri)));
             Assert.False(ObjProperty.ForceIncludeSystemType(typeof(Uri)));

@@ -171,6 +171,17 @@ namespace dorsato.ToolBox
             }
         }
         /// <summary>
+        /// True when an ancestor is still expanding this same object, as when a child's property
+        /// points back to its parent.
+        /// </summary>
+        private bool IsExpandedAbove(object value)
+        {
+            for (ObjProperty p = _parent; p != null; p = p._parent)
+                if (value != null && p._value == value)
+                    return true;
+            return false;
+        }
+        /// <summary>
         /// check if it is known system types or assemblies
         /// </summary>
         private bool IsSystemType(object value)
@@ -225,9 +236,10 @@ namespace dorsato.ToolBox
             _parent = parent;
             _isXmlAttribute = isXmlAttribute;
             _isReadOnly = isReadonly;
-            // A value is expanded only when transformObject is true, it is not a system type and
-            // it is not nested deeper than MaxNestLevel; otherwise it is stored unchanged.
-            bool buildAsComposite = transformObject && Depth <= _maxNestLevel ? !IsSystemType(value) : false;
+            // A value is expanded only when transformObject is true, it is not a system type, it is
+            // not nested deeper than MaxNestLevel and no ancestor is expanding it; otherwise it is
+            // stored unchanged.
+            bool buildAsComposite = transformObject && Depth <= _maxNestLevel && !IsExpandedAbove(value) ? !IsSystemType(value) : false;
             ExtractObjectValue(value, buildAsComposite);
         }
         private void ExtractObjectValue(object value, bool buildCompositeObject)
@@ -237,18 +249,22 @@ namespace dorsato.ToolBox
                 _value = value;
                 return;
             }
+            // The object is held while its members are expanded, so IsExpandedAbove finds it.
+            _value = value;
             //lets check list of objects
             IEnumerable enu_list = value as IEnumerable;
             if (enu_list == null)
                 enu_list = value as IEnumerable<object>;
             // Any enumerable becomes a PropertyBag named after this property, holding one child
-            // per item.
+            // per item that is not null.
             if (enu_list != null)
             {
                 PropertyBag pb_list = new PropertyBag(_name);
                 List<PropertyBag> list = new List<PropertyBag>();
                 foreach (object item in enu_list)
                 {
+                    if (item == null)
+                        continue;
                     // Each item's bag is named after its runtime type, so items of one type share
                     // a name. Three items of type Order give three children, all named Order.
                     PropertyBag view = Object2PropertyBag(item, item.GetType().Name, this);

@@ -203,7 +203,7 @@ namespace dorsato.ToolBox
 				string vs = ss[0].Trim();
 
 				// do not parse xmlns attributes of less important node in the structures
-				if (xnode != xnode.Document.Root)
+				if (xnode.Parent != null)
 				{
 					if (_ignorePropertiesXmlns)
 						if (vs.StartsWith("xmlns")) continue;
@@ -235,7 +235,7 @@ namespace dorsato.ToolBox
 			}
 			finally { stream.Close(); }
 
-			return ParseXml(xdoc.Root, true, null);
+			return ParseXml(xdoc.Root, parseSiblings, parent);
 		}
 
 		/// <summary>
@@ -266,7 +266,7 @@ namespace dorsato.ToolBox
 				// Root attributes go in one nested _docAttributes_ bag so ToXmlElement can put
 				// them back on the root tag; other elements get their attributes inline plus a
 				// "Value" entry for the text of a leaf (an element with children has its text in them).
-				if (xnode == xnode.Document.Root)
+				if (xnode.Parent == null)
 					result.PropertyBag.Add(PropertyBag._xmlDocAttributes, attributesContainer.PropertyBag, false, nodeProperty, true);
 				else
 				{
