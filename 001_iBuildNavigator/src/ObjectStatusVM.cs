@@ -185,11 +185,7 @@ namespace iBuildNavigator
         internal void ExcludeAllMessages()
         {
             _includeErrors = _includeWarnings = _includeSuccess = _includeUnknown = false;
-            NotifyPropertyChanged(() => this.IncludeWarnings);
-            NotifyPropertyChanged(() => this.IncludeErrors);
-            NotifyPropertyChanged(() => this.IncludeSuccess);
-            NotifyPropertyChanged(() => this.IncludeUnknown);
-            NotifyPropertyChanged(() => this.StatusMessages);
+            RaiseMessageFilterChanged();
         }
 
         /// <summary>
@@ -210,6 +206,11 @@ namespace iBuildNavigator
             _includeUnknown = _saveIncludeUnknown;
 
             // Restore notifies the four flags and StatusMessages, so a bound message list re-reads.
+            RaiseMessageFilterChanged();
+        }
+
+        private void RaiseMessageFilterChanged()
+        {
             NotifyPropertyChanged(() => this.IncludeWarnings);
             NotifyPropertyChanged(() => this.IncludeErrors);
             NotifyPropertyChanged(() => this.IncludeSuccess);

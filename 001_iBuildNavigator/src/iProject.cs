@@ -233,12 +233,12 @@ namespace iBuildNavigator
 
             App.Status.Reset();
             iFolder root = await iFolder.ScanRootFolder(this.ProjectRootFolderPath, App.Status);
-            if(root != null) root.IsExpanded = true;
 
             // The scanned folder is wrapped under a new parent so the tree control has a one-item
             // child list to bind.
             if (root != null)
             {
+                root.IsExpanded = true;
                 _projectRootFolder = new iFolder();
                 _projectRootFolder.Children = new iFileElementList(null);
                 _projectRootFolder.Children.Add(root);

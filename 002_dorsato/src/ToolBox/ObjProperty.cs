@@ -176,8 +176,10 @@ namespace dorsato.ToolBox
         /// </summary>
         private bool IsExpandedAbove(object value)
         {
+            if (value == null)
+                return false;
             for (ObjProperty p = _parent; p != null; p = p._parent)
-                if (value != null && p._value == value)
+                if (p._value == value)
                     return true;
             return false;
         }
