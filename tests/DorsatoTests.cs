@@ -43,7 +43,7 @@ namespace iBuildNavigator.Tests
         public void StatusCollectsMessagesByKindAndResets()
         {
             var status = new ObjectStatus(ObjectTaskStatus.running);
-            Assert.True(status.IsRnning);
+            Assert.True(status.IsRunning);
             Assert.False(status.HasErrors);
 
             status.AddError("bad");

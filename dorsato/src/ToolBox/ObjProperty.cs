@@ -306,8 +306,6 @@ namespace dorsato.ToolBox
         {
             if (other == null || other == this)
                 return;
-            if (other == null || other == this)
-                return;
             _name = other._name;
             _assignOperator = other._assignOperator;
             _description = other._description;
@@ -807,7 +805,7 @@ namespace dorsato.ToolBox
             IEnumerable<PropertyInfo> list;
             try
             {
-                list = RefelctionHelpers.GetPublicPropertiesForTypeHierarchy(obj.GetType());
+                list = ReflectionHelpers.GetPublicPropertiesForTypeHierarchy(obj.GetType());
             }
             catch (Exception)
             {

@@ -113,8 +113,7 @@ namespace dorsato.ToolBox
 					return null;
 				else
 				{
-					bool caseOption = ignoreCase;
-					return this.FirstOrDefault((ObjProperty i) => string.Compare(i.Name, propertyName, caseOption) == 0);
+					return this.FirstOrDefault((ObjProperty i) => string.Compare(i.Name, propertyName, ignoreCase) == 0);
 				}
 			}
 		}
@@ -130,8 +129,7 @@ namespace dorsato.ToolBox
 				return null;
 			else
 			{
-				bool caseOption = ignoreCase;
-				return this.FirstOrDefault(i => string.Compare(i.ValueAsString, str_val, caseOption) == 0);
+				return this.FirstOrDefault(i => string.Compare(i.ValueAsString, str_val, ignoreCase) == 0);
 			}
 		}
 
@@ -234,11 +232,10 @@ namespace dorsato.ToolBox
 		public static List<ObjectPropertyInfo> FlatPropertyBag(PropertyBag hierarchialBag)
 		{
 			List<ObjectPropertyInfo> result = new List<ObjectPropertyInfo>();
-			PropertyBag bag = (hierarchialBag == null) ? null : hierarchialBag;
-			if ((bag != null) && (bag.Count > 0))
+			if ((hierarchialBag != null) && (hierarchialBag.Count > 0))
 			{
 				var hierarchialMembers =
-					bag.Where(obj => obj.Children != null)
+					hierarchialBag.Where(obj => obj.Children != null)
 						.Select(obj => new { obj, obj.Children });
 				foreach (var item in hierarchialMembers)
 				{
@@ -343,9 +340,9 @@ namespace dorsato.ToolBox
 		/// </summary>
 		public string ToXmlstring()
 		{
-			var attributes = this.Where(i => i.IsXmlAttribute == false).ToList();
+			var elements = this.Where(i => i.IsXmlAttribute == false).ToList();
 			string s = "";
-			foreach (ObjProperty item in attributes)
+			foreach (ObjProperty item in elements)
 			{
 				if (item.Name == _xmlDocAttributes)
 					continue;

@@ -106,7 +106,7 @@ namespace dorsato.ToolBox
 		}
 
 		#region static_utility
-		private static void ExtractPropertyValue(PropertyBagContainer parentContainer, PropertyBagContainer childContainer, string elemntName, ObjProperty parent)
+		private static void ExtractPropertyValue(PropertyBagContainer parentContainer, PropertyBagContainer childContainer, string elementName, ObjProperty parent)
 		{
 			if (parentContainer == null || childContainer == null)
 				return;
@@ -119,7 +119,7 @@ namespace dorsato.ToolBox
 			}
 			else
 			{
-				parentContainer.PropertyBag.Add(elemntName, childContainer.PropertyBag, false, parent, false);
+				parentContainer.PropertyBag.Add(elementName, childContainer.PropertyBag, false, parent, false);
 			}
 		}
 
@@ -151,7 +151,6 @@ namespace dorsato.ToolBox
 			PropertyBagContainer result = new PropertyBagContainer();
 			if (obj == null)
 				return result;
-            ObjProperty parentProp = new ObjProperty();
 			ParseObjectProperties(obj, result, parent);
 			return result;
 		}
@@ -199,16 +198,16 @@ namespace dorsato.ToolBox
 			foreach (var item in attributes)
 			{
 				string attrFull = item.ToString();
-				string[] ss = attrFull.Split('=');
-				string vs = ss[0].Trim();
+				string[] attrParts = attrFull.Split('=');
+				string attrName = attrParts[0].Trim();
 
 				// do not parse xmlns attributes of less important node in the structures
 				if (xnode.Parent != null)
 				{
 					if (_ignorePropertiesXmlns)
-						if (vs.StartsWith("xmlns")) continue;
+						if (attrName.StartsWith("xmlns")) continue;
 				}
-				result.Add(vs, item.Value, false, parent, true);
+				result.Add(attrName, item.Value, false, parent, true);
 			}
 
 			return result;
@@ -310,13 +309,13 @@ namespace dorsato.ToolBox
 			if (parseSiblings)
 			{
 				// only the node with no parent have no parent node, then is the root: parse its siblings
-				XNode nn = xnode.NextNode;
-				while (nn != null)
+				XNode sibling = xnode.NextNode;
+				while (sibling != null)
 				{
-					XElement newElement = nn as XElement;
+					XElement newElement = sibling as XElement;
 					if (newElement == null)
 					{
-						nn = nn.NextNode;
+						sibling = sibling.NextNode;
 						continue;
 					}
 					PropertyBagContainer newContainer = ParseXml(newElement, false, nodeProperty);
@@ -324,7 +323,7 @@ namespace dorsato.ToolBox
 					{
 						ExtractPropertyValue(result, newContainer, newElement.Name.ToString(), nodeProperty);
 					}
-					nn = nn.NextNode;
+					sibling = sibling.NextNode;
 				}
 			}
 			return result;
@@ -354,23 +353,18 @@ namespace dorsato.ToolBox
 			ObjProperty attrs = _bag[PropertyBag._xmlDocAttributes];
 			string item, s;
 
-			string xml = "";
-
 			string name = XmlConvert.EncodeName(this.Name);
 			item = "<" + name;
-			xml += item;
 			writer.Write(item);
 
 			if (attrs != null && attrs.Children != null) {
 				foreach (var prop in attrs.Children) {
 					item = " " + XmlConvert.EncodeName(prop.Name) + "=\"" + System.Security.SecurityElement.Escape(prop.ValueAsString) + "\"";
-					xml += item;
 					writer.Write(item);
 				}
 			}
 
 			item = ">";
-			xml += item;
 			writer.Write(item);
 
 			s = _bag.ToXmlstring();

@@ -21,7 +21,7 @@ namespace dorsato.ToolBox
 		public string Name { get { return _name; } set { _name = value; } }
 	}
 
-	public static class RefelctionHelpers
+	public static class ReflectionHelpers
 	{
 		/// <summary>
 		/// Walks up base types but stops at the first type from an assembly in the global assembly

@@ -66,11 +66,11 @@ namespace dorsato.root
                 if (value == _taskStatus)
                     return;
                 _taskStatus = value;
-                // FinalStatus and IsRnning are derived from the status, so they are announced
+                // FinalStatus and IsRunning are derived from the status, so they are announced
                 // along with it.
                 NotifyPropertyChanged(() => Status);
                 NotifyPropertyChanged(() => FinalStatus);
-                NotifyPropertyChanged(() => IsRnning);
+                NotifyPropertyChanged(() => IsRunning);
             }
         }
         public StatusFinal FinalStatus
@@ -91,7 +91,7 @@ namespace dorsato.root
                 return StatusFinal.unknown;
             }
         }
-        public bool IsRnning
+        public bool IsRunning
         {
             get { return _taskStatus == ObjectTaskStatus.running; }
         }
@@ -166,7 +166,7 @@ namespace dorsato.root
     /// </summary>
     public class ObjectStatusMessageList : System.Collections.ObjectModel.ObservableCollection<StatusMessage>
     {
-        object _lockObect = new object();
+        object _lockObject = new object();
         /// <summary>
         /// Raised after Add and Clear with the messages added or cleared.
         /// </summary>
@@ -177,7 +177,7 @@ namespace dorsato.root
         /// <summary>
         /// The lock that Add and Clear take, for a view that reads the list from another thread.
         /// </summary>
-        public object SyncLock { get { return _lockObect; } }
+        public object SyncLock { get { return _lockObject; } }
         public IList<StatusMessage> GetMessagesInStatus(StatusFinal status)
         {
             return this.Where(m => m.Status == status).ToList();
@@ -187,7 +187,7 @@ namespace dorsato.root
             // A null message is dropped without raising CollectionChanged.
             if (msg == null)
                 return;
-            lock (_lockObect)
+            lock (_lockObject)
             {//to be thread safe
                 base.Add(msg);
             }
@@ -196,7 +196,7 @@ namespace dorsato.root
         public new void Clear()
         {
             List<StatusMessage> cleared;
-            lock (_lockObect)
+            lock (_lockObject)
             {//to be thread safe
                 cleared = this.ToList();
                 base.Clear();
