@@ -81,7 +81,7 @@ namespace iBuildNavigator
             // file.
             if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
             {
-                bool result = await LoadProjectFile(filePath);
+                await LoadProjectFile(filePath);
             }
 
             base.OnStartup(e);

@@ -39,7 +39,7 @@ namespace iBuildNavigator
             }
             if (string.IsNullOrEmpty(file)) return;
 
-            var bld = await App.Instance.LoadProjectFile(file);
+            await App.Instance.LoadProjectFile(file);
 
         }
     }

@@ -14,18 +14,18 @@ namespace iBuildNavigator
     public class ObjectStatusVM : XObjectNotifier
     {
 
-        #region singlton
+        #region singleton
 
-        private static ObjectStatusVM _appliationInstance;
+        private static ObjectStatusVM _applicationInstance;
         public static ObjectStatusVM ApplicationInstance
         {
             get
             {
                 // Created lazily on first access; the check is not locked, so two threads reaching
                 // it at once could each create one.
-                if (_appliationInstance == null) _appliationInstance = new ObjectStatusVM(new ObjectStatus());
+                if (_applicationInstance == null) _applicationInstance = new ObjectStatusVM(new ObjectStatus());
 
-                return _appliationInstance;
+                return _applicationInstance;
             }
         }
         public static ObjectStatusVM GetApplicationInstance()
@@ -87,10 +87,10 @@ namespace iBuildNavigator
         public ObjectStatusVM( ObjectStatus objStatus )
         {
             _objStatus = objStatus;
-            SubcribeUnsubscribeToMessageEvents(true);
+            SubscribeUnsubscribeToMessageEvents(true);
         }
 
-        private void SubcribeUnsubscribeToMessageEvents(bool subscribe)
+        private void SubscribeUnsubscribeToMessageEvents(bool subscribe)
         {
             if (_objStatus == null || _objStatus.MessageList == null) return;
 
@@ -106,9 +106,9 @@ namespace iBuildNavigator
                 if (value == _objStatus) return;
                 // Unsubscribe from the old status before swapping and subscribe to the new one
                 // after, so events come only from the current object.
-                SubcribeUnsubscribeToMessageEvents(false);
+                SubscribeUnsubscribeToMessageEvents(false);
                 _objStatus = value;
-                SubcribeUnsubscribeToMessageEvents(true);
+                SubscribeUnsubscribeToMessageEvents(true);
                 NotifyPropertyChanged(() => this.StatusObject );
             }
         }
@@ -218,7 +218,7 @@ namespace iBuildNavigator
             NotifyPropertyChanged(() => this.StatusMessages);
         }
 
-        #region message inlcusion control properties
+        #region message inclusion control properties
 
         public bool IncludeErrors
         {

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using System.IO;
 using System.Windows.Threading;
 using System.Windows.Input;
-using System.Diagnostics;
 using Microsoft.Win32;
 
 using dorsato.root;
@@ -28,8 +27,8 @@ namespace iBuildNavigator
         #endregion
 
         #region Command implementation
-        private ICommand _exportToXmlCommad = null;
-        private ICommand _openFileCommad = null;
+        private ICommand _exportToXmlCommand = null;
+        private ICommand _openFileCommand = null;
         #endregion
 
         public PropertyBagVM()
@@ -189,7 +188,7 @@ namespace iBuildNavigator
         /// <returns></returns>
         public PropertyBagItemVM FindItem(ObjProperty dataItem, bool expandParentItems)
         {
-            if (dataItem == null || _rootItem == null || _rootItem == null) return null;
+            if (dataItem == null || _rootItem == null) return null;
 
             return _rootItem.FindDataItem(dataItem, expandParentItems);
         }
@@ -201,7 +200,7 @@ namespace iBuildNavigator
             _rootItem = null;
 
             if (_container == null) return;
-            PropertyBag rootNode = _container == null ? null : _container.PropertyBag;
+            PropertyBag rootNode = _container.PropertyBag;
             if (rootNode == null) return;
 
             // The synthetic root node wraps the whole bag under the container's name, giving the
@@ -300,8 +299,6 @@ namespace iBuildNavigator
                 return;
             }
 
-            Stopwatch sw = Stopwatch.StartNew();
-
             try
             {
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
@@ -325,10 +322,6 @@ namespace iBuildNavigator
                 // Runs on success and on parse failure alike, so the file handle is always
                 // released.
                 reader.Close();
-
-                sw.Stop();
-
-                long duration = sw.ElapsedMilliseconds;
             }
 
             // Reached only when parsing succeeded; on failure the previous Container stays
@@ -344,15 +337,15 @@ namespace iBuildNavigator
         {
             get
             {
-                if (_exportToXmlCommad == null)
+                if (_exportToXmlCommand == null)
                 {
-                    _exportToXmlCommad = new CommandExecuter(
+                    _exportToXmlCommand = new CommandExecuter(
                         // The execute method
                         () => { SelectFile(true); },
                         // The can execute method
                         () => this.CanExportToXml());
                 }
-                return _exportToXmlCommad;
+                return _exportToXmlCommand;
             }
         }
 
@@ -365,15 +358,15 @@ namespace iBuildNavigator
         {
             get
             {
-                if (_openFileCommad == null)
+                if (_openFileCommand == null)
                 {
-                    _openFileCommad = new CommandExecuter(
+                    _openFileCommand = new CommandExecuter(
                         // The execute method
                         () => { SelectFile(false); },
                         // The can execute method
                         () => this.CanOpenFile());
                 }
-                return _openFileCommad;
+                return _openFileCommand;
             }
         }
 
@@ -385,28 +378,28 @@ namespace iBuildNavigator
 
         private void SelectFile(bool exportToXml)
         {
-            OpenFileDialog OpenFileDialog = new OpenFileDialog();
-            SaveFileDialog SaveFileDialog = new SaveFileDialog();
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
 
             // Both dialogs are created each time, but only the one matching exportToXml is shown.
-            SaveFileDialog.FileName = OpenFileDialog.FileName = "";
+            saveFileDialog.FileName = openFileDialog.FileName = "";
 
             // Set filter for file extension and default file extension
-            SaveFileDialog.DefaultExt = OpenFileDialog.DefaultExt = ".xml";
-            OpenFileDialog.Filter = SaveFileDialog.Filter = "xml files (.xml,.wsdl,.xsd,.config,.xaml)|*.xml;*.xaml;*.xsd;*.wsdl;*.config|All files (*.*)|*.*";
+            saveFileDialog.DefaultExt = openFileDialog.DefaultExt = ".xml";
+            openFileDialog.Filter = saveFileDialog.Filter = "xml files (.xml,.wsdl,.xsd,.config,.xaml)|*.xml;*.xaml;*.xsd;*.wsdl;*.config|All files (*.*)|*.*";
 
-            SaveFileDialog.OverwritePrompt = true;
+            saveFileDialog.OverwritePrompt = true;
 
-            OpenFileDialog.Title = "Xml Explorer - Open file";
-            SaveFileDialog.Title = "Xml Explorer - Export to Xml file";
+            openFileDialog.Title = "Xml Explorer - Open file";
+            saveFileDialog.Title = "Xml Explorer - Export to Xml file";
 
             // Display FileDialog by calling ShowDialog method 
-            bool? result = exportToXml ? SaveFileDialog.ShowDialog() : OpenFileDialog.ShowDialog();
+            bool? result = exportToXml ? saveFileDialog.ShowDialog() : openFileDialog.ShowDialog();
 
             if (result == true)
             {
                 // Open document 
-                string filePath = exportToXml ? SaveFileDialog.FileName : OpenFileDialog.FileName;
+                string filePath = exportToXml ? saveFileDialog.FileName : openFileDialog.FileName;
 
                 // Export writes the current container; open replaces it by parsing the chosen
                 // file.

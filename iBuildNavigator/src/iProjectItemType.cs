@@ -92,22 +92,22 @@ namespace iBuildNavigator
             // entries.
             _itemsNotImportedBag.Clear();
 
-            var l = ItemsNotImported;
-            if (l == null || l.Count < 1) return;
+            var items = ItemsNotImported;
+            if (items == null || items.Count < 1) return;
 
             var name = Name;
-            var i = new ObjProperty(name, null, false);
-            i.Children = new PropertyBag(name);
-            foreach (var item in l)
+            var typeNode = new ObjProperty(name, null, false);
+            typeNode.Children = new PropertyBag(name);
+            foreach (var item in items)
             {
                 // Each child reuses the item's own property bag, under one root property named
                 // after the type.
-                var ni = new ObjProperty(item.EvaluatedName, i, false) { Children = item.ItemPropertyBag };
-                i.Children.Add(ni);
+                var itemNode = new ObjProperty(item.EvaluatedName, typeNode, false) { Children = item.ItemPropertyBag };
+                typeNode.Children.Add(itemNode);
             }
             // The field gets a new bag instance, so bindings rely on the ItemsNotImportedBag
             // notification from the ParentProject setter.
-            _itemsNotImportedBag = i.Children;
+            _itemsNotImportedBag = typeNode.Children;
         }
         void BuildItemList()
         {

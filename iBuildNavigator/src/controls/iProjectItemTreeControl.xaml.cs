@@ -22,12 +22,9 @@ namespace iBuildNavigator.controls
             var v = datagridValues.SelectedItem as PropertyBagItemVM;
             if (v == null) return;
 
-            if (v != null)
-            {
-                // Double-clicking a container row drills into it; a leaf row selects its parent
-                // instead.
-                vm.SelectedItem = v.IsContainer ? v : v.ParentItem;
-            }
+            // Double-clicking a container row drills into it; a leaf row selects its parent
+            // instead.
+            vm.SelectedItem = v.IsContainer ? v : v.ParentItem;
         }
     }
 }
