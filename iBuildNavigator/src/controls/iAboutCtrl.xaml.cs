@@ -10,7 +10,7 @@ namespace iBuildNavigator.controls
         {
             InitializeComponent();
             // The build date is appended in brackets, day first, with a 24-hour clock.
-            textblockVerion.Text =  "version " + ApplicationVersionInfo.LongVersionString + string.Format(" [{0:dd/MM/yyyy HH:mm:ss}]", ApplicationVersionInfo.BuildDateOfAsteriskVersion());
+            textblockVersion.Text =  "version " + ApplicationVersionInfo.LongVersionString + string.Format(" [{0:dd/MM/yyyy HH:mm:ss}]", ApplicationVersionInfo.BuildDateOfAsteriskVersion());
             text_copyright.Text = ApplicationVersionInfo.GetCopyright();
         }
         void taoffisBlog_Click(object sender, RoutedEventArgs e)
